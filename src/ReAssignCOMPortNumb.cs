@@ -26,7 +26,7 @@ namespace ReAssignCOMPortNumb
         // Regestry Address for COM Arbiter
         string ControlAdd = @"SYSTEM\CurrentControlSet\Control";
         RegistryKey mainKey = Registry.LocalMachine;
-        RegistryPermission regPermission = new RegistryPermission(RegistryPermissionAccess.Read | RegistryPermissionAccess.Write, "HKEY_LOCAL_MACHINE");
+        RegistryPermission regPermission = new RegistryPermission(RegistryPermissionAccess.AllAccess, "HKEY_LOCAL_MACHINE");
         string currCOMPort;
 
         //Open each sub key folder in list
@@ -265,12 +265,12 @@ namespace ReAssignCOMPortNumb
                 // Creates the list of the available and not avaialable ports
                 for (int k = 0; k < genPortCOMlist.Count; k++)
                 {
-                    // A set bit goes to AvailPortlist and a clear bit to notAvailPortlist.
-                    if (genPortCOMlist[k] == "1")
+                    // A clear bit is a free port and goes to AvailPortlist; a set bit is a port in use and goes to notAvailPortlist.
+                    if (genPortCOMlist[k] == "0")
                     {
                         AvailPortlist.Add("COM" + COMname.ToString());
                     }
-                    else if (genPortCOMlist[k] == "0")
+                    else if (genPortCOMlist[k] == "1")
                     {
                         notAvailPortlist.Add("COM" + COMname.ToString());
                     }
@@ -309,6 +309,13 @@ namespace ReAssignCOMPortNumb
             // getPorts appends to both lists. Only the list that is returned is cleared first.
             getPorts();
             return AvailPortlist;
+        }
+        // Gets the FriendlyName of each FTDIBUS port
+        public List<string> getCOMNumb()
+        {
+            listCOMNumb.Clear();
+            openKeyFTDIBUS();
+            return listCOMNumb;
         }
         public List<string> getnotAvailPort()
         {
