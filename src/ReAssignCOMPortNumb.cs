@@ -265,7 +265,8 @@ namespace ReAssignCOMPortNumb
                 // Creates the list of the available and not avaialable ports
                 for (int k = 0; k < genPortCOMlist.Count; k++)
                 {
-                    // A clear bit is a free port and goes to AvailPortlist; a set bit is a port in use and goes to notAvailPortlist.
+                    // A clear bit is a free port and goes to AvailPortlist; a set bit is a port in use
+                    // and goes to notAvailPortlist.
                     if (genPortCOMlist[k] == "0")
                     {
                         AvailPortlist.Add("COM" + COMname.ToString());
