@@ -61,8 +61,9 @@ namespace ReAssignCOMPortNumb.Tests
             {
                 form.Show();
                 Assert.Equal(new[] { "USB Serial Port (COM3)", "USB Serial Port (COM5)" }, items(form, "comboBoxCurrPort").OrderBy(name => name));
-                Assert.Equal(new[] { "COM2", "COM4", "COM6", "COM7" }, items(form, "comboBoxNewPort").Take(4));
-                Assert.Equal(32 * 8 - 3, items(form, "comboBoxNewPort").Length);
+                string[] freePorts = items(form, "comboBoxNewPort");
+                Assert.Equal(new[] { "COM2", "COM4", "COM6", "COM7" }, freePorts.Take(4));
+                Assert.Equal(32 * 8 - 3, freePorts.Length);
                 Assert.Equal(new[] { "COM1", "COM3", "COM5" }, items(form, "listBoxUsedPorts"));
             }
         }
