@@ -34,6 +34,11 @@ namespace ReAssignCOMPortNumb
         {
             // Opens the main registry key for FTDI Bus
             RegistryKey mainKeyFTDIBUS = Registry.LocalMachine.OpenSubKey(mainAdd);
+            // With no FTDIBUS key there is no adapter to list or change
+            if (mainKeyFTDIBUS == null)
+            {
+                return;
+            }
             // Goes through each string in the array of subkeys
             foreach (var subKeyBUSName in mainKeyFTDIBUS.GetSubKeyNames())
             {

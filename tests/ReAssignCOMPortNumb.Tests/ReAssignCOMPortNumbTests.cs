@@ -66,6 +66,22 @@ namespace ReAssignCOMPortNumb.Tests
                 Assert.Equal(32 * 8 - 3, freePorts.Length);
                 Assert.Equal(new[] { "COM1", "COM3", "COM5" }, items(form, "listBoxUsedPorts"));
             }
+            // With the adapters' folder in the scratch registry moved aside, there is no FTDIBUS key
+            string busDir = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", "system", "currentcontrolset", "enum", "ftdibus");
+            Directory.Move(busDir, busDir + ".aside");
+            try
+            {
+                using (ReAssignCOMPortNumb form = new ReAssignCOMPortNumb())
+                {
+                    form.Show();
+                    Assert.Empty(items(form, "comboBoxCurrPort"));
+                    Assert.Equal(new[] { "COM1", "COM3", "COM5" }, items(form, "listBoxUsedPorts"));
+                }
+            }
+            finally
+            {
+                Directory.Move(busDir + ".aside", busDir);
+            }
         }
 
         [Fact]
