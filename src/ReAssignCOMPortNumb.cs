@@ -47,6 +47,7 @@ namespace ReAssignCOMPortNumb
                 // newComPort.
                 if (newComPort == stringComNumb)
                 {
+                    subKeyBUS.Close();
                     break;
                 }
                 foreach (var subKeyBUSserialName in subKeyBUS.GetSubKeyNames())
@@ -84,6 +85,7 @@ namespace ReAssignCOMPortNumb
                                         subSubKey.Close();
                                         break;
                                     }
+                                    subSubKey.Close();
                                 }
                             }                            
                         }
@@ -311,8 +313,9 @@ namespace ReAssignCOMPortNumb
 
         public List<string> getAvailPort()
         {
+            // getPorts appends to both lists, so both are cleared first.
             AvailPortlist.Clear();
-            // getPorts appends to both lists. Only the list that is returned is cleared first.
+            notAvailPortlist.Clear();
             getPorts();
             return AvailPortlist;
         }
@@ -326,6 +329,7 @@ namespace ReAssignCOMPortNumb
         public List<string> getnotAvailPort()
         {
             notAvailPortlist.Clear();
+            AvailPortlist.Clear();
             getPorts();
             return notAvailPortlist;
         }
