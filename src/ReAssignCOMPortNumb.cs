@@ -245,18 +245,16 @@ namespace ReAssignCOMPortNumb
             for (int i = 0; i < byteCOMNameAbtr.Length; i++)
             {
                 // Splits the int bitset into char of bits
-                char[] bitSet = new char[8];
                 // Convert.ToString writes the most significant bit first and drops leading zeros.
                 // For 5 it gives "101".
-                bitSet = Convert.ToString(byteCOMNameAbtr[i], 2).ToCharArray();
+                char[] bitSet = Convert.ToString(byteCOMNameAbtr[i], 2).ToCharArray();
                 
                 // Goes through each bit value
                 genPortCOMlist.Clear();
                 for (int j = 0; j < bitSet.Length; j++)
                 {
                     // Places the individual bits into an string array
-                    string rtnBit = bitSet[j].ToString();
-                    genPortCOMlist.Add(rtnBit);
+                    genPortCOMlist.Add(bitSet[j].ToString());
                 }
 
                 // Sets the values to each index, like a mirror
