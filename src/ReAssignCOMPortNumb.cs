@@ -241,7 +241,7 @@ namespace ReAssignCOMPortNumb
             // Opens and gets value of COM Name Arbiter
             openCOMAbtr();
             int COMname = 1;
-            // Goes through each value in the COM practical 
+            // Goes through each value in the COM Name Arbiter
             for (int i = 0; i < byteCOMNameAbtr.Length; i++)
             {
                 // Splits the int bitset into char of bits
